@@ -47,6 +47,12 @@ using System.Windows.Controls;
 
             webClient.DownloadFileCompleted += (x, y) =>
             {
+                if (y.Error != null)
+                {
+                    tbkDownloadStatus.Text = "下载失败";
+                    System.Windows.MessageBox.Show("下载失败："+y.Error.Message);
+                    return;
+                }
 
                 tbkDownloadStatus.Text = "下载完成";
 
