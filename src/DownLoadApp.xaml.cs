@@ -66,7 +66,11 @@ using System.Windows.Controls;
 
                 tbkDownloadStatus.Text = "解压中";
 
-                DownLoadApp.UnCompressDirectory(Path.Combine(appUpdatePath, "update.zip"), System.AppDomain.CurrentDomain.BaseDirectory);
+                if (!DownLoadApp.UnCompressDirectory(Path.Combine(appUpdatePath, "update.zip"), System.AppDomain.CurrentDomain.BaseDirectory))
+                {
+                    tbkDownloadStatus.Text = "解压失败";
+                    return;
+                }
 
                 tbkDownloadStatus.Text = "更新完成";
 
