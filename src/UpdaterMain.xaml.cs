@@ -49,7 +49,7 @@ using System.Xml.Linq;
                         stream.Close();
 
                         var curVersionStr = GlobalProperties.updateUrl.TrimEnd('/');
-                        Version curversion= new Version( curVersionStr.Substring(curVersionStr.LastIndexOf('/')+1,7));
+                        Version curversion= new Version( curVersionStr.Substring(curVersionStr.LastIndexOf('/')+1));
 
                         if (requiredversion>curversion)
                         {
